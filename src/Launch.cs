@@ -46,7 +46,7 @@ namespace FenveRa
         private void OnDestroy()
         {
             // Removes only the patches made under this plugin's GUID.
-            harmony.UnpatchSelf();
+            harmony.UnpatchAll(PluginGUID);
         }
 
         // initializes harmony
