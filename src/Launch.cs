@@ -370,6 +370,10 @@ namespace FenveRa
                         {
                             editPieceShader(piece, wood, true);
                         }
+                        if (piece.name == "piece_bannerLong")
+                        {
+                            editLongBannerShader(banner, piece);
+                        }
                         // The name check keeps the menu free of duplicates if this block runs
                         // again.
                         if (!doesPrefabExistInBuild(piece, pieces.m_pieces))
@@ -377,6 +381,7 @@ namespace FenveRa
                             pieces.m_pieces.Add(piece);
                         }
                     }
+                    addGoblinPieces(goblinPiecePointers, __instance, pieces);
                 }
 
                 // This is outside the itemsLoaded gate, so the prefabs are appended on every

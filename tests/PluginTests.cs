@@ -94,6 +94,29 @@ public class PluginTests
     }
 
     [Fact]
+    public void SceneStartMakesTheGoblinPrefabsPiecesOfTheMenu()
+    {
+        var prefabs = Host.Prefabs();
+        prefabs.RemoveAll(x => x.name == "goblin_banner");
+        Host.StartScene(prefabs);
+        var menu = Host.Menu(prefabs).m_pieces;
+        var icon = prefabs.Find(x => x.name == "forge").GetComponent<Piece>().m_icon;
+        var goblins = prefabs.FindAll(x => x.name.StartsWith("goblin_"));
+
+        Assert.Equal(9, goblins.Count);
+        Assert.All(goblins, goblin =>
+        {
+            var piece = goblin.GetComponent<Piece>();
+            Assert.Equal(goblin.name, piece.m_name);
+            Assert.Same(icon, piece.m_icon);
+            Assert.True(piece.m_canBeRemoved);
+            Assert.Equal(Piece.PieceCategory.Building, piece.m_category);
+            Assert.Single(menu, x => x == goblin);
+        });
+        Assert.DoesNotContain(menu, x => x.name == "goblin_banner");
+    }
+
+    [Fact]
     public void SceneStartMendsTheShaders()
     {
         var prefabs = Host.Prefabs();
@@ -115,21 +138,33 @@ public class PluginTests
         Assert.Same(wood.GetTexture("_BumpMap"), beam.GetTexture("_BumpMap"));
         Assert.Equal(wood.GetFloat("_Glossiness"), beam.GetFloat("_Glossiness"));
         Assert.Equal("bwoodiron_beam_26", beam.mainTexture.name);
+        var longBanner = prefabs.Find(x => x.name == "piece_bannerLong").transform.Find("new").GetComponentsInChildren<Renderer>();
+        Assert.Equal(2, longBanner.Length);
+        Assert.All(longBanner, x => Assert.Same(banner.shader, x.material.shader));
+    }
+
+    private static Material HiddenRenderer(GameObject parent)
+    {
+        var child = new GameObject("hidden");
+        child.transform.parent = parent.transform;
+        child.SetActive(false);
+        return child.AddComponent<Renderer>().material = new Material(new Shader("Standard"));
     }
 
     [Fact]
-    public void PieceShaderReachesInactiveRenderers()
+    public void PieceShaderReachesInactiveRenderersAndLongBannerShaderDoesNot()
     {
-        var wood = Host.Prefabs().Find(x => x.name == "woodiron_beam");
+        var prefabs = Host.Prefabs();
         var piece = new GameObject("piece");
-        var child = new GameObject("hidden");
-        child.transform.parent = piece.transform;
-        child.SetActive(false);
-        var material = child.AddComponent<Renderer>().material = new Material(new Shader("Standard"));
+        var pieceMaterial = HiddenRenderer(piece);
+        var longBanner = new GameObject("piece_bannerLong");
+        var bannerMaterial = HiddenRenderer(new GameObject("new") { transform = { parent = longBanner.transform } });
 
-        Launch.editPieceShader(piece, wood);
+        Launch.editPieceShader(piece, prefabs.Find(x => x.name == "woodiron_beam"));
+        Launch.editLongBannerShader(prefabs.Find(x => x.name == "piece_banner02"), longBanner);
 
-        Assert.Equal("Game/Piece", material.shader.name);
+        Assert.Equal("Game/Piece", pieceMaterial.shader.name);
+        Assert.Equal("Standard", bannerMaterial.shader.name);
     }
 
     [Fact]
