@@ -19,7 +19,7 @@ public static class Host
         "Cloudberry", "Crystal", "Chitin", "SharpeningStone", "Flint"
     };
 
-    public static readonly string[] goblinPieces =
+    private static readonly string[] goblinPieces =
     {
         "goblin_fence", "goblin_pole", "goblin_pole_small", "goblin_roof_45d", "goblin_roof_45d_corner",
         "goblin_roof_cap", "goblin_woodwall_1m", "goblin_woodwall_2m", "goblin_woodwall_2m_ribs", "goblin_banner"
