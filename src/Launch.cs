@@ -215,6 +215,8 @@ namespace FenveRa
                 var texture = segment.material.mainTexture;
                 var bumpmap = segment.material.GetTexture("_BumpMap");
                 segment.material.shader = shader;
+                segment.material.mainTexture = texture;
+                segment.material.SetTexture("_BumpMap", bumpmap);
             }
         }
         // fix shader on the specified object from a given piece (same banner only)
