@@ -274,7 +274,7 @@ namespace FenveRa
 
         // awake
         [HarmonyPatch(typeof(ZNetScene), "Awake")]
-        public static class ZNetScene_Awake_Path
+        public static class ZNetScene_Awake_Patch
         {
             /// <summary>
             /// Runs before ZNetScene.Awake, so the bundle prefabs are already in m_prefabs when the
