@@ -291,10 +291,9 @@ namespace FenveRa
             req.m_recover = true;
 
             // get the item
-            ItemDrop item = null;
             // Throws if no prefab has this exact name or if it lacks an ItemDrop, so every
             // resource name in the switch must match a game item prefab.
-            item = this.items.Find(x => x.name == name).GetComponent<ItemDrop>();
+            ItemDrop item = this.items.Find(x => x.name == name).GetComponent<ItemDrop>();
 
             req.m_resItem = item;
             // Both numbers are stored unchanged. For bone_pile, 50 and 0 are kept as 50 and 0, and
