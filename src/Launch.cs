@@ -145,16 +145,14 @@ namespace FenveRa
         {
             // Matches by name, not by reference, so a different object with the same name counts
             // as present. Neither the prefab nor any list entry may be null.
-            var exists = list.Find(x => x.name == prefab.name) != null;
-            return exists;
+            return list.Find(x => x.name == prefab.name) != null;
         }
         /// <summary>
         /// Same name match as doesPrefabExist, used for build-menu lists.
         /// </summary>
         public static bool doesPrefabExistInBuild(GameObject prefab, List<GameObject> list)
         {
-            var exists = list.Find(x => x.name == prefab.name) != null;
-            return exists;
+            return list.Find(x => x.name == prefab.name) != null;
         }
 
         // ------------------------------------- BANNER SHADERS ------------------------------------------
