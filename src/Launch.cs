@@ -358,15 +358,15 @@ namespace FenveRa
                     foreach (var piece in prefabs)
                     {
                         // A piece can match several lists. Every matching fix runs, in this order.
-                        if (Enumerable.Contains(bannerPointers, piece.name))
+                        if (bannerPointers.Contains(piece.name))
                         {
                             editBannerShader(banner, piece);
                         }
-                        if (Enumerable.Contains(piecePointers, piece.name))
+                        if (piecePointers.Contains(piece.name))
                         {
                             editPieceShader(piece, wood);
                         }
-                        if (Enumerable.Contains(specificPiecePointers, piece.name))
+                        if (specificPiecePointers.Contains(piece.name))
                         {
                             editPieceShader(piece, wood, true);
                         }
